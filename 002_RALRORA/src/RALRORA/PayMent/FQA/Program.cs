@@ -1,0 +1,18 @@
+using System;
+using System.Windows.Forms;
+
+namespace RALRORA.PayMent.FQA
+{
+    static class Program
+    {
+        /// <summary>
+        /// 应用程序的主入口点。
+        /// </summary>
+        [STAThread]
+        static void Main(string[] agr)
+        {
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.Run(new Form1(agr[0]));
+        }
+    }
+}

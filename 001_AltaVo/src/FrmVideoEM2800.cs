@@ -101,10 +101,6 @@ namespace AltaVo
                     if (selectIndex < comboBox1.Items.Count)
                         comboBox1.SelectedIndex = selectIndex;
                 }
-                // Started only by the Start button; being a background thread, it does not keep
-                // the process alive.
-                listenShotThread = new Thread(CheckIsShot);
-                listenShotThread.IsBackground = true;
             }
             catch (Exception eee)
             {
@@ -167,6 +163,10 @@ namespace AltaVo
                     userBtnLogin2.Text = "停止";
                     // Cleared before Start, or the loop would end at once.
                     threadStop = false;
+                    // A new thread on each start, as 停止 aborts the last one; being a background
+                    // thread, it does not keep the process alive.
+                    listenShotThread = new Thread(CheckIsShot);
+                    listenShotThread.IsBackground = true;
                     listenShotThread.Start();
                     userBtnLogin1.Enabled = true;
                 }

@@ -106,10 +106,6 @@ namespace AltaVo
                     if (selectIndex < comboBox1.Items.Count)
                         comboBox1.SelectedIndex = selectIndex;
                 }
-                // Created here but started only by the Start button; as a background thread it
-                // does not keep the process alive.
-                listenShotThread = new Thread(CheckIsShot);
-                listenShotThread.IsBackground = true;
                 
             }
             catch (Exception eee)
@@ -178,6 +174,10 @@ namespace AltaVo
                     userBtnLogin2.Text = "停止";
                     // Must be cleared before Start, otherwise the loop ends at once.
                     threadStop = false;
+                    // A new thread on each start, as 停止 aborts the last one; being a background
+                    // thread, it does not keep the process alive.
+                    listenShotThread = new Thread(CheckIsShot);
+                    listenShotThread.IsBackground = true;
                     listenShotThread.Start();
                     userBtnLogin1.Enabled = true;
                 }

@@ -289,7 +289,9 @@ namespace AltaVo
                             // timer1 is stopped after the capture is disposed, so a pending
                             // NeedSplash cannot call GetImage on it.
                             timer1.Enabled = false;
-                            CurrentM.monitor.Disconnect();
+                            // No monitor is connected when the device button could not be loaded.
+                            if (CurrentM.monitor != null)
+                                CurrentM.monitor.Disconnect();
                         }
                         this.userBtnLogin2.Text = "开始";
                         userBtnLogin1.Enabled = false;

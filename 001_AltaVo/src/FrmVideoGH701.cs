@@ -328,6 +328,9 @@ namespace AltaVo
             try
             {
               
+                // The listener thread ends with the form, or it would go on taking the
+                // device's presses.
+                threadStop = true;
                 this.c.StopPriViewVideo();
                 this.c.Stop();
                 this.c.CDispose();

@@ -44,10 +44,10 @@ static Window find(Display *d, Window w, const char *title)
 long FindWindow(const char *className, const char *windowName)
 {
     Display *d = dpy();
-    (void)className;
-    usleep(20000); /* keeps a polling caller from flooding the X server */
     XErrorHandler old;
     Window w;
+    (void)className;
+    usleep(20000); /* keeps a polling caller from flooding the X server */
     if (!d || !windowName) return 0;
     old = XSetErrorHandler(ignore);
     w = find(d, DefaultRootWindow(d), windowName);

@@ -58,7 +58,7 @@ public class AltaVoTests : IDisposable
     {
         int before = Photos();
         File.WriteAllText(button, "");
-        return Ui.WaitFor(() => Application.OpenForms.OfType<FrView>().Count() > before, ms);
+        return Ui.WaitFor(() => Photos() > before, ms);
     }
 
     [Fact]

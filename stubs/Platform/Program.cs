@@ -20,7 +20,7 @@ namespace PlatformStub
         readonly HttpListener listener = new HttpListener();
         readonly string users;
         readonly string applications;
-        readonly Dictionary<string, string[]> tokens = new Dictionary<string, string[]>();
+        readonly HashSet<string> tokens = new HashSet<string>();
 
         static void Main()
         {
@@ -81,7 +81,7 @@ namespace PlatformStub
                 .FirstOrDefault(u => u.Length == 5 && u[0] == name && Md5(u[1]) == password);
             if (user == null) return Refuse(1001, "用户名或密码错误");
             string token = Guid.NewGuid().ToString("N");
-            lock (tokens) tokens[token] = user;
+            lock (tokens) tokens.Add(token);
             return new JObject
             {
                 ["ErrorCode"] = 0, ["ErrorMessage"] = "", ["AccessToken"] = token, ["UID"] = user[0],
@@ -92,7 +92,7 @@ namespace PlatformStub
         JObject Apply(JObject request)
         {
             bool known;
-            lock (tokens) known = tokens.ContainsKey((string)request["AccessToken"] ?? "");
+            lock (tokens) known = tokens.Contains((string)request["AccessToken"] ?? "");
             if (!known) return Refuse(1002, "AccessToken无效，请重新登录");
             Directory.CreateDirectory(applications);
             File.WriteAllText(Path.Combine(applications, (string)request["CostCode"] + ".json"), request.ToString(), Encoding.UTF8);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using AltaVo;
 using Xunit;
@@ -50,6 +52,12 @@ public class AltaVoTests : IDisposable
     void Choose(Form form, int camera) { Ui.Do(() => Ui.Get<ComboBox>(form, "comboBox1").SelectedIndex = camera); }
 
     bool Previewing(Form form) { return Ui.Do(() => Ui.Get<PictureBox>(form, "pictureBoxShow").Image != null); }
+
+    /// <summary>The capture form's device-button listener thread.</summary>
+    static Thread ListenShotThread(Form form)
+    {
+        return (Thread)form.GetType().GetField("listenShotThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+    }
 
     int Photos() { return Ui.OpenForms().Count(f => f is FrView && f.MdiParent == main); }
 
@@ -104,8 +112,10 @@ public class AltaVoTests : IDisposable
         Assert.True(Previewing(form));
         Assert.True(Ui.Do(() => form.userBtnLogin1.Enabled));
         Assert.True(PressTakesPhoto());
+        Thread listener = ListenShotThread(form);
         Ui.Do(() => form.Close());
         Assert.False(Previewing(form));
+        Assert.True(listener.Join(5000));
     }
 
     [Fact]
@@ -149,6 +159,9 @@ public class AltaVoTests : IDisposable
         Assert.Equal(new[] { "加载设备按钮不确定，请仅连接使用内窥镜设备1-de！" }, Ui.Messages());
         Assert.True(Ui.Do(() => Ui.Get<ComboBox>(form, "comboBox2").Visible));
         Assert.Equal("选择驱动", Ui.Do(() => Ui.Get<Button>(form, "userBtnLogin2").Text));
+        Ui.Click(form, "userBtnLogin2");
+        Assert.Equal(new[] { "先选择驱动！" }, Ui.Messages());
+        Assert.Equal("选择驱动", Ui.Do(() => Ui.Get<Button>(form, "userBtnLogin2").Text));
         Ui.Do(() => Ui.Get<ComboBox>(form, "comboBox2").SelectedIndex = 0);
         Ui.Click(form, "userBtnLogin2");
         Assert.True(PressTakesPhoto());
@@ -168,10 +181,12 @@ public class AltaVoTests : IDisposable
     }
 
     [Fact]
-    public void Gh701ClosesTheVmCapWindowAndClicksPhoto()
+    public void Gh701ClosesTheVmCapWindowAndClicksPhotoAfterARestart()
     {
         FrmVideoGH701 form = Open<FrmVideoGH701>(2);
         Choose(form, 0);
+        Ui.Click(form, "userBtnLogin2");
+        Ui.Click(form, "userBtnLogin2");
         Ui.Click(form, "userBtnLogin2");
         Ui.Do(() => form.userBtnLogin1.PerformClick());
         Assert.True(Ui.WaitFor(() => Photos() == 1));
@@ -180,6 +195,11 @@ public class AltaVoTests : IDisposable
             Assert.True(Ui.WaitFor(() => Photos() == 2));
             Assert.True(popup.WaitForExit(5000));
         }
+        form.NeedSplash = true;
+        Assert.True(Ui.WaitFor(() => Photos() == 3, 15000));
+        Thread listener = ListenShotThread(form);
+        Ui.Do(() => form.Close());
+        Assert.True(listener.Join(5000));
     }
 
     [Fact]

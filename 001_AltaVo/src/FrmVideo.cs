@@ -19,6 +19,8 @@ namespace AltaVo
         private FRMainFrame fmain = null;
         private string path = System.IO.Path.GetTempPath();
         CaptureClass c = null;
+        IConnectionPoint CurrentcPoint;
+        int cookie;
         #endregion
 
         /// <summary>
@@ -58,13 +60,12 @@ namespace AltaVo
             CanUseUsb = true;
            
 
-            IConnectionPoint CurrentcPoint;
-            int cookie;
             IConnectionPointContainer icpc = (IConnectionPointContainer)mc;
             Guid ig = typeof(_IUsbMonitorEvents).GUID;
             icpc.FindConnectionPoint(ref ig, out CurrentcPoint);
             // Registers this form as the sink for _IUsbMonitorEvents. This is reached only when
-            // the capture and monitor objects were created and the license step did not throw.
+            // the capture and monitor objects were created and the license step did not throw,
+            // and ends when the form closes.
             CurrentcPoint.Advise(this, out cookie);
         }
         /// <summary>
@@ -152,6 +153,11 @@ namespace AltaVo
                             MessageBox.Show("先选择内窥镜！");
                             return;
                         }
+                        if (this.comboBox2.SelectedItem == null)
+                        {
+                            MessageBox.Show("先选择驱动！");
+                            return;
+                        }
                         DirectX.Capture.Capture.FrameCapHandler VedioSampleCB = new DirectX.Capture.Capture.FrameCapHandler(this.GetNewImage);
                         Filter f = GetFilter();
                         c.PriViewVideo(this.pictureBoxShow, f, VedioSampleCB);
@@ -184,6 +190,11 @@ namespace AltaVo
                        
                         DirectX.Capture.Capture.FrameCapHandler VedioSampleCB = new DirectX.Capture.Capture.FrameCapHandler(this.GetNewImage);
                         Filter f = GetFilter();
+                        if (f == null)
+                        {
+                            MessageBox.Show("未找到所选内窥镜！");
+                            return;
+                        }
                         c.PriViewVideo(this.pictureBoxShow, f, VedioSampleCB);
                         this.userBtnLogin2.Text = "停止";
                         if (CanUseUsb)
@@ -299,9 +310,9 @@ namespace AltaVo
                 
                
             }
-            catch
+            catch (Exception ex)
             {
-
+                MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -367,10 +378,10 @@ namespace AltaVo
             }
             catch (Exception ew)
             {
-                // Undoes the increment so the retried frame gets the same number, then requests a
-                // new frame.
+                // Undoes the increment so the next frame gets the same number, and reports the
+                // failure.
                 imgnum--;
-                this.c.GetImage();
+                MessageBox.Show("拍照错误：" + ew.Message);
 
             }
         }
@@ -433,7 +444,9 @@ namespace AltaVo
                 {
                     waittimes = 1;
                     timer1.Enabled = false;
-                    CurrentM.monitor.Disconnect();
+                    if (CurrentM.monitor != null)
+                        CurrentM.monitor.Disconnect();
+                    CurrentcPoint.Unadvise(cookie);
                 }
                 this.userBtnLogin2.Text = "开始";
                 userBtnLogin1.Enabled = false;

@@ -180,6 +180,7 @@ namespace AltaVo
                     listenShotThread.IsBackground = true;
                     listenShotThread.Start();
                     userBtnLogin1.Enabled = true;
+                    timer1.Enabled = true;
                 }
                 else
                 {
@@ -188,13 +189,15 @@ namespace AltaVo
                     this.c.StopPriViewVideo();
                     this.c.Stop();
                     this.c.CDispose();
+                    timer1.Enabled = false;
                     userBtnLogin2.Text = "开始";
                     userBtnLogin1.Enabled = false;
                 }
 
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -260,9 +263,9 @@ namespace AltaVo
               }
               catch (Exception eee)
               {
-                  // On failure the number is given back and another capture is requested.
+                  // On failure the number is given back and the error reported.
                   imgnum--;
-                  this.c.GetImage();
+                  MessageBox.Show("拍照错误：" + eee.Message);
               }
 
 
@@ -331,6 +334,7 @@ namespace AltaVo
                 // The listener thread ends with the form, or it would go on taking the
                 // device's presses.
                 threadStop = true;
+                timer1.Enabled = false;
                 this.c.StopPriViewVideo();
                 this.c.Stop();
                 this.c.CDispose();

@@ -61,12 +61,31 @@ public class PayMentTests
         Assert.Null(new MSqlCommand().ExecuteScalar("select sum(gjss) from sf_main where issf='1'"));
         Assert.Equal(1L, new MSqlCommand().ExecuteScalar("select count(*) from sf_main where CONVERT(varchar(7),inputdate, 23) = '2026-12' "));
         new MSqlCommand().ExecuteNonQuery("update wh_employee set name='赵医生' where id=1");
+        Assert.Equal(2, new MSqlCommand().ExecuteNonQuery("update wh_employee set name=name"));
         using (SqlDataReader r = (SqlDataReader)new MSqlCommand().ExecuteReader("select name from wh_employee order by id"))
         {
             Assert.True(r.Read());
             Assert.Equal("赵医生", r.GetString(0));
         }
         Assert.Throws<SqlException>(() => new MSqlCommand().ExecuteScalar("select missing from sf_main"));
+    }
+
+    [Fact]
+    public void CommandsInTheCallersTransactionKeepItsConnection()
+    {
+        MSqlCommand first = new MSqlCommand();
+        SqlTransaction trans = first.Connection.BeginTransaction();
+        first.ExecuteNonQuery("update wh_employee set name='赵医生' where id=1", CommandType.Text, null, trans);
+        first.ExecuteNonQuery("update wh_employee set name='钱护士' where id=2", CommandType.Text, null, trans);
+        trans.Commit();
+        first.Connection.Close();
+        SqlConnection conn = new MSqlCommand().Connection;
+        trans = conn.BeginTransaction();
+        new MSqlCommand().ExecuteNonQuery("delete from wh_employee", CommandType.Text, null, trans, conn);
+        trans.Rollback();
+        conn.Close();
+        DataTable names = new MSqlCommand().ExecuteDataSet("select name from wh_employee order by id", null, "table1").Tables[0];
+        Assert.Equal("赵医生,钱护士", string.Join(",", names.Rows.Cast<DataRow>().Select(r => r[0])));
     }
 
     [Fact]
@@ -84,6 +103,7 @@ public class PayMentTests
     public void FormLogsInAndAppliesForTheChargeItWasStartedWith()
     {
         PayMentBLL.BaseUrl = "";
+        new MSqlCommand().ExecuteNonQuery("update hz_log set narrate = '牙齿\"不齐\"'");
         Form1 form = Ui.Do(() => { Form1 f = new Form1("1"); f.Show(); return f; });
         Ui.Do(() => { Ui.Get<TextBox>(form, "txtUser").Text = "doctor"; Ui.Get<TextBox>(form, "txtPass").Text = "123456"; });
         Ui.Click(form, "btnAsk");
@@ -97,7 +117,7 @@ public class PayMentTests
         JToken item = sent["PayServiceList"][0];
         Assert.Equal("颗|隐形矫治|6000.00|2.00|100|正畸", string.Join("|", item["Unit"], item["ServiceName"], item["Price"], item["Number"], item["Discount"], item["DictDetailName"]));
         JToken record = sent["CaseList"][0];
-        Assert.Equal("1001_1|初诊|张医生", string.Join("|", record["CaseCode"], record["CaseType"], record["DoctorName"]));
+        Assert.Equal("1001_1|初诊|张医生|牙齿\"不齐\"", string.Join("|", record["CaseCode"], record["CaseType"], record["DoctorName"], record["MainSuit"]));
         Assert.Equal("0:11,12,23:牙列拥挤|2:11:错颌畸形|4:34,35:隐形矫治|3::矫治两年",
             string.Join("|", ((JArray)record["CaseItemList"]).Select(i => i["Type"] + ":" + i["ToothPlace"] + ":" + i["Content"])));
     }

@@ -1,6 +1,7 @@
 // SQL Server stand-in: no SQL Server can be had here. It listens on loopback, speaks enough TDS
 // 7.4 for System.Data.SqlClient's text commands (PRELOGIN without encryption, LOGIN7, SQL batches,
-// errors) and runs each batch as given on a SQLite file through Mono.Data.Sqlite.
+// local transactions, errors) and runs each batch as given on a SQLite file through
+// Mono.Data.Sqlite.
 using System;
 using System.Configuration;
 using System.IO;

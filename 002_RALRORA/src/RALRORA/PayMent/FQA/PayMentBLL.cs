@@ -26,7 +26,7 @@ namespace RALRORA.PayMent.FQA
         public static JObject Login(string username, string pwd)
         {
             string datalogin = string.Format("{{\"LoginUserName\":\"{0}\",\r\n\"Password\":\"{1}\",\r\n\"AppType\":3,\r\n\"DeviceType\":\"PC\",\r\n\"DeviceToken\":\"\",\r\n\"ResolutionSize\":\"\",\r\n\"IP\":\"\"}}",
-                                                             username, GetMd5HashStr(pwd).ToLower());
+                                                             obj2json(username), GetMd5HashStr(pwd).ToLower());
             string ReTurn = HttpPost(string.Format("{0}/User/Login", BaseUrl), datalogin);
             if (ReTurn == null) { MessageBox.Show("请您检查网络是否畅通，或稍后再试！"); return null; }
             JObject Rtn = JObject.Parse(ReTurn);
@@ -198,7 +198,7 @@ namespace RALRORA.PayMent.FQA
                 foreach (DataRow tdr in sdv.Tables[0].Rows)
                 {
                     EmrItemList += string.Format("{{\"Type\":\"0\",\r\n\"ToothPlace\":\"{0}\",\r\n\"TeethStyle\":\"\",\r\n\"Content\":\"{1}\",\r\n\"Images\":\"\"}},",
-                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), tdr["wcheck"]);
+                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), obj2json(tdr["wcheck"]));
                 }
                 sdv.Dispose();
                 string s2 = string.Format("SELECT mid,   blh,   seeno,   diagnose,   wtype,   numb,   p1,   p2,   p3,   p4  FROM hz_diagnose WHERE ( blh = {0} ) AND  ( seeno = {1} ) ", blh, seeno);
@@ -206,7 +206,7 @@ namespace RALRORA.PayMent.FQA
                 foreach (DataRow tdr in sdz.Tables[0].Rows)
                 {
                     EmrItemList += string.Format("{{\"Type\":\"2\",\r\n\"ToothPlace\":\"{0}\",\r\n\"TeethStyle\":\"\",\r\n\"Content\":\"{1}\",\r\n\"Images\":\"\"}},",
-                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), tdr["diagnose"]);
+                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), obj2json(tdr["diagnose"]));
                 }
                 sdz.Dispose();
                 string s3 = string.Format("SELECT mid, blh, seeno, cure, wtype, numb, p1, p2, p3, p4  FROM hz_cure WHERE ( blh = {0} ) AND  ( seeno = {1} ) ", blh, seeno);
@@ -214,14 +214,14 @@ namespace RALRORA.PayMent.FQA
                 foreach (DataRow tdr in sdzhi.Tables[0].Rows)
                 {
                     EmrItemList += string.Format("{{\"Type\":\"4\",\r\n\"ToothPlace\":\"{0}\",\r\n\"TeethStyle\":\"\",\r\n\"Content\":\"{1}\",\r\n\"Images\":\"\"}},",
-                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), tdr["cure"]);
+                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), obj2json(tdr["cure"]));
                 }
                 string s4 = string.Format("select p1,p2,p3,p4,desc1 from hz_other  WHERE ( blh = {0} ) AND  ( seeno = {1} ) ", blh, seeno);
                 DataSet sdda = GetDataSet(s4);
                 foreach (DataRow tdr in sdda.Tables[0].Rows)
                 {
                     EmrItemList += string.Format("{{\"Type\":\"1\",\r\n\"ToothPlace\":\"{0}\",\r\n\"TeethStyle\":\"\",\r\n\"Content\":\"{1}\",\r\n\"Images\":\"\"}},",
-                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), tdr["desc1"]);
+                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), obj2json(tdr["desc1"]));
                 }
                 sdda.Dispose();
                 string s5 = string.Format("select p1,p2,p3,p4,hzplan from hz_plan  WHERE ( blh = {0} ) AND  ( seeno = {1} ) ", blh, seeno);
@@ -229,13 +229,13 @@ namespace RALRORA.PayMent.FQA
                 foreach (DataRow tdr in sda.Tables[0].Rows)
                 {
                     EmrItemList += string.Format("{{\"Type\":\"3\",\r\n\"ToothPlace\":\"{0}\",\r\n\"TeethStyle\":\"\",\r\n\"Content\":\"{1}\",\r\n\"Images\":\"\"}},",
-                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), tdr["hzplan"]);
+                     (YWValue(1, tdr["p1"]) + YWValue(2, tdr["p2"]) + YWValue(3, tdr["p3"]) + YWValue(4, tdr["p4"])).Trim(new char[] { ',' }), obj2json(tdr["hzplan"]));
                 }
                 sda.Dispose();
                 if (EmrItemList == "[") { MessageBox.Show("申请分期的患者病历中必须要有检查、诊断、治疗过程！"); return ""; }
                 else
                     EmrItemList = EmrItemList.TrimEnd(new char[] { ',' }) + "]";
-                CaseItemList += string.Format("{{\"CaseCode\":\"{0}\",\r\n\"VisitingTime\":\"{1}\",\r\n\"DoctorName\":\"{2}\",\r\n\"NurseName\":\"{3}\",\r\n\"Aim\":\"\",\r\n\"MainSuit\":\"{4}\",\r\n\"MedicalHistory\":\"{5}\",\r\n\"PastHistory\":\"{6}\",\r\n\"DoctorAdvice\":\"{7}\",\r\n\"CaseType\":\"{8}\",\r\n\"CaseItemList\":{9}}},", blh.ToString() + "_" + seeno.ToString(), Convert.ToDateTime(dr["seedate"]).ToString("yyyy-MM-dd HH:mm"), docname, nurname, dr["narrate"], dr["history"], dr["ext1"], dr["advice"], dr["czfz"] == DBNull.Value ? "初诊" : dr["czfz"].ToString() == "初诊" ? "初诊" : "复诊", EmrItemList);
+                CaseItemList += string.Format("{{\"CaseCode\":\"{0}\",\r\n\"VisitingTime\":\"{1}\",\r\n\"DoctorName\":\"{2}\",\r\n\"NurseName\":\"{3}\",\r\n\"Aim\":\"\",\r\n\"MainSuit\":\"{4}\",\r\n\"MedicalHistory\":\"{5}\",\r\n\"PastHistory\":\"{6}\",\r\n\"DoctorAdvice\":\"{7}\",\r\n\"CaseType\":\"{8}\",\r\n\"CaseItemList\":{9}}},", blh.ToString() + "_" + seeno.ToString(), Convert.ToDateTime(dr["seedate"]).ToString("yyyy-MM-dd HH:mm"), obj2json(docname), obj2json(nurname), obj2json(dr["narrate"]), obj2json(dr["history"]), obj2json(dr["ext1"]), obj2json(dr["advice"]), dr["czfz"] == DBNull.Value ? "初诊" : dr["czfz"].ToString() == "初诊" ? "初诊" : "复诊", EmrItemList);
             }
             CaseItemList = CaseItemList.TrimEnd(new char[] { ',' }) + "]";
             ds.Dispose();
@@ -251,6 +251,14 @@ namespace RALRORA.PayMent.FQA
         {
             if (obj == DBNull.Value) return ""; else if (obj == null) return "";
             else return obj.ToString();
+        }
+        /// <summary>
+        /// 转为JSON字符串内容（不含两端引号）
+        /// </summary>
+        public static string obj2json(object obj)
+        {
+            string json = JsonConvert.ToString(obj2str(obj));
+            return json.Substring(1, json.Length - 2);
         }
         public static decimal obj2dec(object obj)
         {
@@ -303,7 +311,7 @@ WHERE(sf_submx.sfid = {0})", sfid)).Tables[0];
                 {
                     if (!isnull(dr["sfname"]))
                         ItemName += obj2str(dr["sfname"]) + ",";
-                    PayServiceList += string.Format("{{\"Unit\":\"{0}\",\r\n\"ServiceName\":\"{1}\",\r\n\"Price\":\"{2}\",\r\n\"Number\":\"{3}\",\r\n\"Discount\":\"{4}\",\r\n\"DictDetailName\":\"{5}\"}},", obj2str(dr["dw"]), obj2str(dr["sfname"]), obj2dec(dr["price_bz"]), obj2dec(dr["sl"]), (isnull(dr["zkbl"]) ? 100 : obj2int(dr["zkbl"])), obj2str(dr["name"]));
+                    PayServiceList += string.Format("{{\"Unit\":\"{0}\",\r\n\"ServiceName\":\"{1}\",\r\n\"Price\":\"{2}\",\r\n\"Number\":\"{3}\",\r\n\"Discount\":\"{4}\",\r\n\"DictDetailName\":\"{5}\"}},", obj2json(dr["dw"]), obj2json(dr["sfname"]), obj2dec(dr["price_bz"]), obj2dec(dr["sl"]), (isnull(dr["zkbl"]) ? 100 : obj2int(dr["zkbl"])), obj2json(dr["name"]));
                 }
                 PayServiceList = PayServiceList.TrimEnd(new char[] { ',' }) + "]";
                 ItemName = ItemName.TrimEnd(new char[] { ',' });
@@ -317,9 +325,10 @@ WHERE(sf_submx.sfid = {0})", sfid)).Tables[0];
                 }
                 string postStr = string.Format("{{\"AccessToken\":\"{0}\",\r\n\"UID\":\"{1}\",\r\n\"HospitalCode\":\"{2}\",\r\n\"WorkerCode\":\"{3}\",\r\n\"WorkerName\":\"{4}\",\r\n\"PatientCode\":\"{5}\",\r\n\"PatientName\":\"{6}\",\r\n\"Sex\":\"{7}\",\r\n\"Age\":\"{8}\",\r\n\"BirthDate\":\"{9}\",\r\n\"Tel\":\"{10}\",\r\n\"Phone\":\"{11}\",\r\n\"Province\":\"\",\r\n\"City\":\"\",\r\n\"Area\":\"\",\r\n\"Address\":\"{12}\",\r\n\"IDNumber\":\"{13}\",\r\n\"CulturalDegree\":\"{14}\",\r\n\"Occupation\":\"{15}\",\r\n\"FirstDate\":\"{16}\",\r\n\"FirstDoctorName\":\"{17}\",\r\n\"Nationality\":\"{18}\",\r\n\"Nation\":\"{19}\",\r\n\"Mail\":\"{20}\",\r\n\"PatientsWith\":\"{21}\",\r\n\"MembershipType\":\"{22}\",\r\n\"MembershipCardNumber\":\"{23}\",\r\n\"VisitsRecordsMouth\":\"{24}\",\r\n\"VisitsRecordsNum\":\"{25}\",\r\n\"VisitsRecordsPayFee\":\"{26}\",\r\n\"VisitsRecordsDes\":\"{27}\",\r\n\"VisitsRecordsOweFee\":\"{28}\",\r\n\"CostCode\":\"{29}\",\r\n\"DoctorName\":\"{30}\",\r\n\"NurseName\":\"{31}\",\r\n\"VisitingTime\":\"{32}\",\r\n\"TotalPrice\":\"{33}\",\r\n\"Discount\":\"{34}\",\r\n\"PrivilegePrice\":\"{35}\",\r\n\"PayServiceList\":{36},\r\n\"CaseList\":{37}}}",
                     loginrls["AccessToken"], loginrls["UID"], loginrls["HospitalCode"], loginrls["WorkerCode"]
-                    , loginrls["WorkerName"], sfdr["blh"], hzdr["name"], hzdr["sex"], hzdr["age"], isnull(hzdr["birth"]) ? "" : obj2dt(hzdr["birth"]).ToString("yyyy-MM-dd HH:mm"), hzdr["tel2"], hzdr["tel"], obj2str(hzdr["address"]), obj2str(hzdr["idcard"]), obj2str(hzdr["edu"]), obj2str(hzdr["occup"]), isnull(hzdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM-dd HH:mm") : obj2dt(hzdr["inputdate"]).ToString("yyyy-MM-dd HH:mm"), doctorname1, obj2str(hzdr["nation"]), obj2str(hzdr["folk"]), obj2str(hzdr["email"]), obj2str(hzdr["hzsource"]), obj2str(hzdr["vip"]), obj2str(hzdr["vipnumb"]), isnull(sfdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM") : obj2dt(sfdr["inputdate"]).ToString("yyyy-MM"), Timesno, curarrears, ItemName, obj2dec(sfdr["income"]), sfdr["id"], doctorname, nursename, isnull(sfdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM") : obj2dt(sfdr["inputdate"]).ToString("yyyy-MM"), obj2dec(sfdr["arrearage"]) + obj2dec(sfdr["payable"])
+                    , loginrls["WorkerName"], sfdr["blh"], obj2json(hzdr["name"]), obj2json(hzdr["sex"]), obj2json(hzdr["age"]), isnull(hzdr["birth"]) ? "" : obj2dt(hzdr["birth"]).ToString("yyyy-MM-dd HH:mm"), obj2json(hzdr["tel2"]), obj2json(hzdr["tel"]), obj2json(hzdr["address"]), obj2json(hzdr["idcard"]), obj2json(hzdr["edu"]), obj2json(hzdr["occup"]), isnull(hzdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM-dd HH:mm") : obj2dt(hzdr["inputdate"]).ToString("yyyy-MM-dd HH:mm"), obj2json(doctorname1), obj2json(hzdr["nation"]), obj2json(hzdr["folk"]), obj2json(hzdr["email"]), obj2json(hzdr["hzsource"]), obj2json(hzdr["vip"]), obj2json(hzdr["vipnumb"]), isnull(sfdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM") : obj2dt(sfdr["inputdate"]).ToString("yyyy-MM"), Timesno, curarrears, obj2json(ItemName), obj2dec(sfdr["income"]), sfdr["id"], obj2json(doctorname), obj2json(nursename), isnull(sfdr["inputdate"]) ? DateTime.Now.ToString("yyyy-MM") : obj2dt(sfdr["inputdate"]).ToString("yyyy-MM"), obj2dec(sfdr["arrearage"]) + obj2dec(sfdr["payable"])
                     , obj2dec(sfdr["arrearage"]) + obj2dec(sfdr["payable"]) - obj2dec(sfdr["income"]), obj2dec(sfdr["income"]), PayServiceList, CaseList);
                 string ReTurn = HttpPost(string.Format("{0}/RalroRiaOrder/Apply", BaseUrl), postStr);
+                if (ReTurn == null) { MessageBox.Show("请您检查网络是否畅通，或稍后再试！"); return false; }
                 JObject Rtn = JObject.Parse(ReTurn);
                 if (Rtn["ErrorCode"] != null && Rtn["ErrorCode"].ToString() != "0")
                 {

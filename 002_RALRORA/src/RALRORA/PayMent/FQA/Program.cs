@@ -12,6 +12,7 @@ namespace RALRORA.PayMent.FQA
         static void Main(string[] agr)
         {
             Application.SetCompatibleTextRenderingDefault(false);
+            if (agr.Length < 1) { MessageBox.Show("缺少收费号！"); return; }
             Application.Run(new Form1(agr[0]));
         }
     }

@@ -16,7 +16,8 @@ namespace BRIVAVEX.RALRORA.PB.DB
         {
             // The connection is opened here, so each instance holds a live connection from
             // construction on; every execute method except ExecuteReader closes and disposes it
-            // when done, so one instance serves one call.
+            // when done, so one instance serves one call. With a transaction it stays open for the
+            // caller to commit and close.
             connection = new MsqlConnection().Connection();
         }
         /// <summary>
@@ -48,10 +49,10 @@ namespace BRIVAVEX.RALRORA.PB.DB
                 }
                 catch (Exception)
                 {
-                    // An open failure is swallowed here, leaving a closed, disposed connection on
-                    // the command, so the error surfaces from the later Execute call instead.
+                    // An open failure closes and disposes the connection and is passed on.
                     connection.Close();
                     connection.Dispose();
+                    throw;
                 }
                 cmd.Connection = connection;
                 cmd.CommandText = cmdText;
@@ -98,9 +99,9 @@ namespace BRIVAVEX.RALRORA.PB.DB
         /// <returns></returns>
         public int GetStoredRetrun( SqlParameter[] cmdParms)
         {
-            // With no ReturnValue parameter this overload yields 1, which callers treat as a
-            // non-negative return code.
-            int val = 1;
+            // With no ReturnValue parameter this overload yields -1, so callers fall back to the
+            // affected-row count.
+            int val = -1;
                 if (cmdParms != null)
                 {
                     foreach (SqlParameter parm in cmdParms)
@@ -122,7 +123,7 @@ namespace BRIVAVEX.RALRORA.PB.DB
         /// <returns> 1000 -其他异常 2000 数据校验未通过 1 0 其他接口</returns>
         public int GetStoredRetrun(SqlParameter[] cmdParms,ref string msg)
         {
-            // Unlike the single-argument overload, this one defaults to -1 when no ReturnValue
+            // Like the single-argument overload, this one defaults to -1 when no ReturnValue
             // parameter is present, so callers fall back to the affected-row count.
             int val = -1;
             if (cmdParms != null)
@@ -208,7 +209,7 @@ namespace BRIVAVEX.RALRORA.PB.DB
                 int retVal = GetStoredRetrun(cmdParms);
                 // A non-negative return code replaces the row count; only a negative one keeps it.
                 // Example: 3 rows and return code 2000 gives 2000; 3 rows with no ReturnValue
-                // parameter gives 1 here, because that overload defaults to 1.
+                // parameter gives 3.
                 val = retVal < 0 ? val : retVal;
                 cmd.Parameters.Clear();
                 return val;
@@ -219,10 +220,12 @@ namespace BRIVAVEX.RALRORA.PB.DB
             }
             finally
             {
-                // The shared connection is closed and disposed even when a transaction was passed
-                // in, so a second call on this instance cannot reuse it.
-                connection.Close();
-                connection.Dispose();
+                // A transaction keeps the connection open for the caller's next command and commit.
+                if (trans == null)
+                {
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
         }
 
@@ -243,7 +246,7 @@ namespace BRIVAVEX.RALRORA.PB.DB
                 PrepareCommand(cmd, trans, cmdType, cmdText, cmdParms);
                 int val = cmd.ExecuteNonQuery();
                 int retVal = GetStoredRetrun(cmdParms,ref msg);
-                // Same rule as above, but with no ReturnValue parameter retVal is -1, so the
+                // Same rule as above: with no ReturnValue parameter retVal is -1, so the
                 // affected-row count is returned.
                 val = retVal < 0 ? val : retVal;
                 cmd.Parameters.Clear();
@@ -255,8 +258,11 @@ namespace BRIVAVEX.RALRORA.PB.DB
             }
             finally
             {
-                connection.Close();
-                connection.Dispose();
+                if (trans == null)
+                {
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
         }
         /// <summary>
@@ -270,9 +276,9 @@ namespace BRIVAVEX.RALRORA.PB.DB
         /// <returns></returns>
         public int ExecuteNonQuery(string cmdText, System.Data.CommandType cmdType, SqlParameter[] cmdParms, SqlTransaction trans, SqlConnection conn)
         {
-            // Only text, type and parameters are forwarded; trans and conn play no part in this
-            // call.
-            return ExecuteNonQuery(cmdText, cmdType, cmdParms, null);
+            // The command runs on conn when one is given, in trans.
+            if (conn != null) connection = conn;
+            return ExecuteNonQuery(cmdText, cmdType, cmdParms, trans);
         }
         #endregion
         #region 执行数据读取器方法
@@ -332,12 +338,14 @@ namespace BRIVAVEX.RALRORA.PB.DB
             try
             {
             
+                if (conn != null) connection = conn;
                 SqlCommand cmd = new SqlCommand();
                 PrepareCommand(cmd, trans,
                     cmdType, cmdText, cmdParms);
                 // CloseConnection ties the connection's lifetime to the reader: the caller must
                 // close the returned reader to release it, which is why there is no finally here.
-                object val = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection);
+                // A transaction keeps the connection open for the caller's commit.
+                object val = cmd.ExecuteReader(trans == null ? System.Data.CommandBehavior.CloseConnection : System.Data.CommandBehavior.Default);
                 // Clearing the parameter collection lets the same SqlParameter objects be added to
                 // another command later.
                 cmd.Parameters.Clear();
@@ -347,8 +355,9 @@ namespace BRIVAVEX.RALRORA.PB.DB
             catch
             {
                 // On failure no reader reaches the caller, so the connection is closed here
-                // instead.
-                connection.Close();
+                // instead, unless a transaction still needs it.
+                if (trans == null)
+                    connection.Close();
                 throw;
             }
         }
@@ -411,6 +420,7 @@ namespace BRIVAVEX.RALRORA.PB.DB
             try
             {
                 
+                    if (conn != null) connection = conn;
                     SqlCommand cmd = new SqlCommand();
                     PrepareCommand(cmd, trans,
                         cmdType, cmdText, cmdParms);
@@ -429,8 +439,11 @@ namespace BRIVAVEX.RALRORA.PB.DB
             }
             finally
             {
-                connection.Close();
-                connection.Dispose();
+                if (trans == null)
+                {
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
         }
         #endregion
@@ -479,8 +492,11 @@ namespace BRIVAVEX.RALRORA.PB.DB
             }
             finally
             {
-                connection.Close();
-                connection.Dispose();
+                if (trans == null)
+                {
+                    connection.Close();
+                    connection.Dispose();
+                }
             }
         }
         /// <summary>

@@ -43,7 +43,7 @@ namespace RALRORA.PayMent.FQA
             System.Security.Cryptography.MD5CryptoServiceProvider md5 = new System.Security.Cryptography.MD5CryptoServiceProvider();
             md5Str = BitConverter.ToString(md5.ComputeHash(Encoding.Default.GetBytes(ConvertString)), 4, 8);
             md5Str = md5Str.Replace("-", "");
-            return ((md5Str));
+            return md5Str;
         }
         public static string GetMd5HashStr(string str)
         {
@@ -167,7 +167,7 @@ namespace RALRORA.PayMent.FQA
         }
         public static string ReadLocInfo(string region, string inifile)
         {
-            StringBuilder m_result = new System.Text.StringBuilder(200); GetPrivateProfileString("dbserver", region, "", m_result, 200, inifile); string result = m_result.ToString(); return result;
+            StringBuilder m_result = new System.Text.StringBuilder(200); GetPrivateProfileString("dbserver", region, "", m_result, 200, inifile); return m_result.ToString();
         }
         public static string GetConnString()
         {
@@ -370,9 +370,8 @@ WHERE(sf_submx.sfid = {0})", sfid)).Tables[0];
                 instream.Close();
                 return returnData;
             }
-            catch (Exception er)
+            catch (Exception)
             {
-                string sea = er.Message;
                 return null;
             }
         }

@@ -9,11 +9,11 @@ namespace RALRORA.PayMent.FQA
         /// 应用程序的主入口点。
         /// </summary>
         [STAThread]
-        static void Main(string[] agr)
+        static void Main(string[] args)
         {
             Application.SetCompatibleTextRenderingDefault(false);
-            if (agr.Length < 1) { MessageBox.Show("缺少收费号！"); return; }
-            Application.Run(new Form1(agr[0]));
+            if (args.Length < 1) { MessageBox.Show("缺少收费号！"); return; }
+            Application.Run(new Form1(args[0]));
         }
     }
 }

@@ -39,7 +39,7 @@ namespace BRIVAVEX.RALRORA.PB.DB
             // Everything before "Data Source" is cut away; if that text is absent IndexOf returns
             // -1 and Substring throws.
             connectionString=connectionString.Substring(connectionString.IndexOf("Data Source" ));
-            connection = new SqlConnection(connectionString.ToString());
+            connection = new SqlConnection(connectionString);
 
             // The connection is returned already open.
             connection.Open();

@@ -433,9 +433,9 @@ namespace BRIVAVEX.RALRORA.PB.DB
                 
                
             }
-            catch (Exception msg)
+            catch
             {
-                string msga = msg.Message; throw;
+                throw;
             }
             finally
             {

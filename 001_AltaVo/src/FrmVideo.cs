@@ -31,23 +31,23 @@ namespace AltaVo
         {
             InitializeComponent();
         }
-        public FrmVideo(FRMainFrame vid)
+        public FrmVideo(FRMainFrame mainFrame)
         {
             InitializeComponent();
-            fmain = vid;
+            fmain = mainFrame;
 
 
             try
             {
                 c = new CaptureClass();
                 mc = new UsbMonitorClass();
-                string aaa = System.IO.Path.Combine(Application.StartupPath, "BRIVAVEX.dll");
-                if (System.IO.File.Exists(aaa))
+                string licenseFile = System.IO.Path.Combine(Application.StartupPath, "BRIVAVEX.dll");
+                if (System.IO.File.Exists(licenseFile))
                 {
                     // The license file is installed and then deleted, so later starts skip this
                     // step unless the file is put back.
-                    mc.InstallLicense(aaa);
-                    System.IO.File.Delete(aaa);
+                    mc.InstallLicense(licenseFile);
+                    System.IO.File.Delete(licenseFile);
                 }
             }
             catch (Exception ee)
@@ -167,7 +167,6 @@ namespace AltaVo
                         // comboBox2 shows 1-based numbers added in the same order as ds, so its
                         // SelectedIndex indexes ds directly.
                         Device device = ds[comboBox2.SelectedIndex];
-                        string hereDeviceName = device.Name;
                         Listener listener = new Listener(this, mmonitor);
                         mmonitor.Connect(device, false);
 
@@ -278,7 +277,6 @@ namespace AltaVo
                                 this.userBtnLogin2.Text = "选择驱动";
                                 return;
                             }
-                            string hereDeviceName = device.Name;
                             Listener listener = new Listener(this, mmonitor);
                             mmonitor.Connect(device, false);
 
@@ -427,8 +425,6 @@ namespace AltaVo
                     }
                 }
             }
-            return;
-
         }
 
         private void FrmVideo_FormClosing(object sender, FormClosingEventArgs e)

@@ -68,10 +68,10 @@ namespace AltaVo
         /// <summary>
         /// 设备按钮
         /// </summary>
-        public FrmVideoGH701(FRMainFrame vid)
+        public FrmVideoGH701(FRMainFrame mainFrame)
         {
             InitializeComponent();
-            this.fmain = vid;
+            this.fmain = mainFrame;
             try
             {
                 this.c = new CaptureClass();
@@ -253,8 +253,8 @@ namespace AltaVo
                   pic.Image.Save(path + "\\" + datet + r.ToString() + imgnum.ToString() + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
                   
                   // Image.FromFile keeps the file locked while the image is in use.
-                  Image ii = Image.FromFile(path + "\\" + datet + r.ToString() + imgnum.ToString() + ".jpg");
-                  FrView form = new FrView(ii);
+                  Image imgbmp = Image.FromFile(path + "\\" + datet + r.ToString() + imgnum.ToString() + ".jpg");
+                  FrView form = new FrView(imgbmp);
                   form.Text = "图片预览【" + imgnum.ToString() + "】";
                   form.MdiParent = fmain;
                   form.Show();

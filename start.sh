@@ -8,7 +8,7 @@ cd "$(dirname "$0")"
 top=$PWD
 case "$1" in
 altavo)
-    cd 001_AltaVo/bin/Release/net48
+    cd AltaVo/bin/Release/net48
     exec mono AltaVo.exe
     ;;
 payment)
@@ -20,7 +20,7 @@ payment)
     for port in 14330 18080; do
         for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
     done
-    cd "$top/002_RALRORA/bin/Release/net48"
+    cd "$top/RALRORA/bin/Release/net48"
     mono RALRORA.PayMent.FQA.exe "$2"
     ;;
 *)

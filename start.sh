@@ -21,7 +21,7 @@ payment)
         for i in $(seq 50); do (echo > /dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
     done
     cd "$top/RALRORA/bin/Release/net48"
-    mono RALRORA.PayMent.FQA.exe "$2"
+    mono RALRORA.PayMent.FQA.exe "${@:2}"
     ;;
 *)
     echo "usage: bash start.sh altavo | bash start.sh payment CHARGE_ID" >&2
